@@ -4,7 +4,7 @@
 [ "${1:-}" = --in-xvfb ] || exec xvfb-run -a bash "$0" --in-xvfb
 cd "$(dirname "$0")/.." || exit 1
 export LANG=C.UTF-8
-unset LC_ALL LC_MESSAGES
+unset LC_ALL LC_MESSAGES XDG_CONFIG_HOME
 root=$PWD
 exe=$root/bin/Release/net48/Uninstall.exe
 # The names that src/Uninstall.cs declares; Mono keeps HKCU keys as lower-cased folders.
