@@ -13,10 +13,12 @@ link=$(declared LinkName)
 menu=$(declared MenuFolder)
 key=$(declared UninstallKey | tr '\\A-Z' '/a-z')
 title='Bakugan: Battle Brawlers'
+base=$(mktemp -d)
+trap 'rm -rf "$base"' EXIT
 
 # A fresh HOME, working folder (the Start-menu folder resolves against it) and game folder.
 lay_out() {
-  t=$(mktemp -d)
+  t=$(mktemp -d -p "$base")
   game="$t/game 100% ñandú"
   shortcut="$t/home/Desktop/$link"
   regkey="$t/home/.mono/registry/CurrentUser/$key"
@@ -42,6 +44,8 @@ answer() {
 }
 gone() { [ ! -e "$1" ] || { echo "  still there: $1"; bad=1; }; }
 kept() { [ -e "$1" ] || { echo "  missing: $1"; bad=1; }; }
+# Checks the shortcut, the Start-menu folder and the key with gone or kept.
+all_three() { $1 "$shortcut"; $1 "$t/cwd/$menu"; $1 "$regkey"; }
 removed_after_exit() {
   for _ in $(seq 40); do [ -e "$game" ] || break; sleep 0.25; done
   gone "$game"
@@ -54,7 +58,7 @@ test_confirmed() {
   answer "Uninstall $title" Return
   answer "$title" Return
   wait $pid
-  gone "$shortcut"; gone "$t/cwd/$menu"; gone "$regkey"
+  all_three gone
   removed_after_exit
 }
 test_declined() {
@@ -64,13 +68,13 @@ test_declined() {
   answer "Uninstall $title" Tab Return
   wait $pid
   sleep 4
-  kept "$shortcut"; kept "$t/cwd/$menu"; kept "$regkey"; kept "$game/data/level.bin"
+  all_three kept; kept "$game/data/level.bin"
 }
 test_silent() {
   for switch in /S --silent; do
     lay_out
     uninstall $switch || { echo "  $switch: exit $?"; bad=1; }
-    gone "$shortcut"; gone "$t/cwd/$menu"; gone "$regkey"
+    all_three gone
     removed_after_exit
   done
   # Nothing left to remove but the folder: missing shortcut, menu folder and key are passed over.
@@ -91,7 +95,7 @@ test_error_without_cmd() {
   answer "Uninstall $title" Return
   answer "$title" Return
   wait $pid
-  gone "$shortcut"; gone "$regkey"
+  all_three gone
   sleep 4
   kept "$game/data/level.bin"
 }
